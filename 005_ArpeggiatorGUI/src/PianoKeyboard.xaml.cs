@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using BuzzGUI.Common;
 using BuzzGUI.Interfaces;
-using BuzzGUI.Common.Presets;
 using System.Windows.Markup;
 
 namespace Arpeggiator.GUI

@@ -1,0 +1,7 @@
+namespace BuzzGUI.Interfaces
+{
+    public interface IMachineGUI
+    {
+        IMachine Machine { get; set; }
+    }
+}

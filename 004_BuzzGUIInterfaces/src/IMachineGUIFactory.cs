@@ -1,0 +1,7 @@
+namespace BuzzGUI.Interfaces
+{
+    public interface IMachineGUIFactory
+    {
+        IMachineGUI CreateGUI(IMachineGUIHost host);
+    }
+}

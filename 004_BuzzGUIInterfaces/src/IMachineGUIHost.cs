@@ -1,0 +1,6 @@
+namespace BuzzGUI.Interfaces
+{
+    public interface IMachineGUIHost
+    {
+    }
+}

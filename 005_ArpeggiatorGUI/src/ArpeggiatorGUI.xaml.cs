@@ -1,0 +1,28 @@
+using System.Windows.Controls;
+using System.Windows.Media;
+using BuzzGUI.Interfaces;
+
+namespace Arpeggiator.GUI
+{
+	public partial class ArpeggiatorGUI : UserControl, IMachineGUI
+	{
+		IMachine machine;
+		PianoKeyboard keyboard;
+
+		public ArpeggiatorGUI()
+		{
+			InitializeComponent();
+
+			keyboard = new PianoKeyboard(this, 8, Colors.Red);
+			keyboard.KeyDown += keyboard.PianoKeyDown;
+			keyboard.KeyUp += keyboard.PianoKeyUp;
+			Content = keyboard;
+		}
+
+		public IMachine Machine
+		{
+			get { return machine; }
+			set { machine = value; }
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace Arpeggiator.GUI
+{
+    using BuzzGUI.Interfaces;
+
+    /// <summary>
+    /// Creates a fresh ArpeggiatorGUI for each host request; the host argument is not used.
+    /// </summary>
+    public class MachineGUIFactory : IMachineGUIFactory
+    {
+        public IMachineGUI CreateGUI(IMachineGUIHost host)
+        {
+            return new ArpeggiatorGUI();
+        }
+    }
+}
