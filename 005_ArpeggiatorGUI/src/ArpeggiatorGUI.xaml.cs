@@ -7,13 +7,12 @@ namespace Arpeggiator.GUI
 	public partial class ArpeggiatorGUI : UserControl, IMachineGUI
 	{
 		IMachine machine;
-		PianoKeyboard keyboard;
 
 		public ArpeggiatorGUI()
 		{
 			InitializeComponent();
 
-			keyboard = new PianoKeyboard(this, 8, Colors.Red);
+			var keyboard = new PianoKeyboard(this, 8, Colors.Red);
 			keyboard.KeyDown += keyboard.PianoKeyDown;
 			keyboard.KeyUp += keyboard.PianoKeyUp;
 			Content = keyboard;
