@@ -16,22 +16,22 @@ namespace Arpeggiator.GUI
 
 		KeyboardVisual kbv;
 		public ActiveNotePanel activeNotes;
-		ArpeggiatorGUI ped;
+		ArpeggiatorGUI editor;
 		public Dimensions dim = new Dimensions();
 
 		#endregion
 
 		#region constructors
-		public PianoKeyboard(ArpeggiatorGUI ped, int nw, System.Windows.Media.Color color)
+		public PianoKeyboard(ArpeggiatorGUI editor, int nw, System.Windows.Media.Color color)
 		{
-			this.ped = ped;
+			this.editor = editor;
 			dim.NoteWidth = nw;
 
 			this.InitializeComponent();
 
 			grid.Background = Brushes.DarkGray;
 
-			kbv = new KeyboardVisual(ped, dim);
+			kbv = new KeyboardVisual(editor, dim);
 			kbv.OnKeyDown += new PianoKeyDelegate(kbv_OnKeyDown);
 			kbv.OnKeyUp += new PianoKeyDelegate(kbv_OnKeyUp);
 
@@ -178,7 +178,7 @@ namespace Arpeggiator.GUI
 		{
 			#region variables
 			double height;
-			Dimensions pd;
+			Dimensions dim;
 			ArpeggiatorGUI editor;
 			int baseOctave;
 			int rootNote;
@@ -188,7 +188,7 @@ namespace Arpeggiator.GUI
 			public KeyboardVisual(ArpeggiatorGUI editor, Dimensions dim)
 			{
 				this.editor = editor;
-				this.pd = dim;
+				this.dim = dim;
 			}
 			#endregion
 
@@ -197,7 +197,7 @@ namespace Arpeggiator.GUI
 			{
 				// Width is fixed (120 * 8 = 960 px by default) so the ScrollViewer scrolls. An
 				// infinite height is reported as 0 because a desired size may not be infinite.
-				return new Size(pd.Width, availableSize.Height == double.PositiveInfinity ? 0 : availableSize.Height);
+				return new Size(dim.Width, availableSize.Height == double.PositiveInfinity ? 0 : availableSize.Height);
 			}
 
 			protected override Size ArrangeOverride(Size finalSize)
@@ -214,24 +214,24 @@ namespace Arpeggiator.GUI
 				double yb = height * 2.0 / 3.0;
 				Brush white = (Brush)editor.FindResource("WhiteKeyBrush");
 				Brush black = (Brush)editor.FindResource("BlackKeyBrush");
-				dc.DrawRectangle(white, (Pen)null, new Rect(0, 0, pd.Width, height));
+				dc.DrawRectangle(white, (Pen)null, new Rect(0, 0, dim.Width, height));
 
-				for (int i = 0; i < pd.NoteCount; i++)
+				for (int i = 0; i < dim.NoteCount; i++)
 					switch (i % 12)
 					{
-						case 1: case 3: case 6: case 8: case 10: dc.DrawRectangle(black, null, new Rect(i * pd.NoteWidth, 0, pd.NoteWidth, yb)); break;
+						case 1: case 3: case 6: case 8: case 10: dc.DrawRectangle(black, null, new Rect(i * dim.NoteWidth, 0, dim.NoteWidth, yb)); break;
 						default: break;
 					}
 
 				// draw lines
-				for (int i = 1; i <= pd.NoteCount; i++)
+				for (int i = 1; i <= dim.NoteCount; i++)
 					switch (i % 12)
 					{
 						case 1: case 3: case 6: case 8: case 10:
 							double w = 1;
-							dc.DrawRectangle(Brushes.Black, null, new Rect(i * pd.NoteWidth - w / 2, 0, w, yb));
-							dc.DrawRectangle(Brushes.Black, null, new Rect((i + 1) * pd.NoteWidth - w / 2, 0, w, yb));
-							dc.DrawRectangle(Brushes.Black, null, new Rect(i * pd.NoteWidth - w / 2, yb - w / 2, pd.NoteWidth + 1, w));
+							dc.DrawRectangle(Brushes.Black, null, new Rect(i * dim.NoteWidth - w / 2, 0, w, yb));
+							dc.DrawRectangle(Brushes.Black, null, new Rect((i + 1) * dim.NoteWidth - w / 2, 0, w, yb));
+							dc.DrawRectangle(Brushes.Black, null, new Rect(i * dim.NoteWidth - w / 2, yb - w / 2, dim.NoteWidth + 1, w));
 							break;
 						default:
 							int n = 0;
@@ -248,7 +248,7 @@ namespace Arpeggiator.GUI
 							// Places white-key borders on the seven-way split of the octave, not
 							// on the chromatic columns. With NoteWidth 8 and i 14, x is
 							// floor(114.28) = 114.
-							double x = Math.Floor((((double)(i / 12)) + ((double)n / 7.0)) * pd.NoteWidth * 12);
+							double x = Math.Floor((((double)(i / 12)) + ((double)n / 7.0)) * dim.NoteWidth * 12);
 
 							double w2 = 1;
 
@@ -262,20 +262,20 @@ namespace Arpeggiator.GUI
 				// draw octave numbers
 				int c = 0;
 				// Text only fits when keys are wider than 4 px.
-				if (pd.NoteWidth > 4)
+				if (dim.NoteWidth > 4)
 				{
-					for (int i = 0; i < pd.NoteCount; i += 12, c++)
+					for (int i = 0; i < dim.NoteCount; i += 12, c++)
 					{
 						FormattedText text = new FormattedText(c.ToString(), System.Globalization.CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight, new Typeface("Verdana"), 10, Brushes.Black);
 						text.TextAlignment = TextAlignment.Center;
-						text.MaxTextWidth = pd.NoteWidth;
-						dc.DrawText(text, new Point(i * pd.NoteWidth, 0));
+						text.MaxTextWidth = dim.NoteWidth;
+						dc.DrawText(text, new Point(i * dim.NoteWidth, 0));
 					}
 
 					FormattedText text2 = new FormattedText("R", System.Globalization.CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight, new Typeface("Tahoma"), 10, Brushes.Black);
 					text2.TextAlignment = TextAlignment.Center;
-					text2.MaxTextWidth = pd.NoteWidth;
-					dc.DrawText(text2, new Point(rootNote * pd.NoteWidth, 10));
+					text2.MaxTextWidth = dim.NoteWidth;
+					dc.DrawText(text2, new Point(rootNote * dim.NoteWidth, 10));
 				}
 			}
 			#endregion
@@ -291,7 +291,7 @@ namespace Arpeggiator.GUI
 
 			int GetKeyAtPoint(Point p)
 			{
-				int key = (int)(p.X / pd.NoteWidth);
+				int key = (int)(p.X / dim.NoteWidth);
 				double yb = height * 2.0 / 3.0;
 				if (p.Y >= yb)
 				{
@@ -299,7 +299,7 @@ namespace Arpeggiator.GUI
 					// Splits each octave (12 * NoteWidth) into seven equal white keys. With
 					// NoteWidth 8 a white key is about 13.7 px, so X 20 gives n 1, which is D,
 					// note 2.
-					int n = (int)(p.X / (pd.NoteWidth * 12 / 7.0)) % 7;
+					int n = (int)(p.X / (dim.NoteWidth * 12 / 7.0)) % 7;
 					int m = 0;
 
 					switch (n)
@@ -317,7 +317,7 @@ namespace Arpeggiator.GUI
 				}
 
 				// -1 means no key, and every caller checks for it before raising an event.
-				if (key < 0 || key >= pd.NoteCount) return -1;
+				if (key < 0 || key >= dim.NoteCount) return -1;
 
 				return key;
 			}
@@ -402,13 +402,13 @@ namespace Arpeggiator.GUI
 			#endregion
 
 			#region variables
-			Dimensions pd;
+			Dimensions dim;
 			#endregion
 
 			#region constructors
-			public ActiveNotePanel(Dimensions pd)
+			public ActiveNotePanel(Dimensions dim)
 			{
-				this.pd = pd;
+				this.dim = dim;
 			}
 			#endregion
 
@@ -436,12 +436,12 @@ namespace Arpeggiator.GUI
 					double yb = finalSize.Height * 2.0 / 3.0;
 					double ynb = finalSize.Height - yb;
 					double x = 0;
-					double xo = pd.NoteWidth;
+					double xo = dim.NoteWidth;
 					// For C and F, xo is widened so the marker sits to the right of the key
 					// column, under the white key's wider bottom. Integer division: NoteWidth 8
 					// puts C of octave 0 at x 6 and E at 34.
-					if (onote == 0 || onote == 5) xo += pd.NoteWidth / 2;
-					if (onote == 4 || onote == 11) xo -= pd.NoteWidth / 2;
+					if (onote == 0 || onote == 5) xo += dim.NoteWidth / 2;
+					if (onote == 4 || onote == 11) xo -= dim.NoteWidth / 2;
 
 					switch(onote)
 					{
@@ -455,7 +455,7 @@ namespace Arpeggiator.GUI
 							break;
 					}
 
-					double y = note * pd.NoteWidth + xo / 2.0 - el.DesiredSize.Width / 2.0;
+					double y = note * dim.NoteWidth + xo / 2.0 - el.DesiredSize.Width / 2.0;
 
 					el.Arrange(new Rect(new Point(y, x), el.DesiredSize));
 				}
