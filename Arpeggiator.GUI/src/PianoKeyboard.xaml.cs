@@ -214,7 +214,7 @@ namespace Arpeggiator.GUI
 				double yb = height * 2.0 / 3.0;
 				Brush white = (Brush)editor.FindResource("WhiteKeyBrush");
 				Brush black = (Brush)editor.FindResource("BlackKeyBrush");
-				dc.DrawRectangle(white, (Pen)null, new Rect(0, 0, dim.Width, height));
+				dc.DrawRectangle(white, null, new Rect(0, 0, dim.Width, height));
 
 				for (int i = 0; i < dim.NoteCount; i++)
 					switch (i % 12)
@@ -247,8 +247,8 @@ namespace Arpeggiator.GUI
 							}
 							// Places white-key borders on the seven-way split of the octave, not
 							// on the chromatic columns. With NoteWidth 8 and i 14, x is
-							// floor(114.28) = 114.
-							double x = Math.Floor((((double)(i / 12)) + ((double)n / 7.0)) * dim.NoteWidth * 12);
+							// floor(109.71) = 109.
+							double x = Math.Floor((i / 12 + n / 7.0) * dim.NoteWidth * 12);
 
 							double w2 = 1;
 
@@ -415,10 +415,8 @@ namespace Arpeggiator.GUI
 			#region overridden methods
 			protected override Size MeasureOverride(Size availableSize)
 			{
-				Size childAvailable = availableSize;
-
 				foreach (UIElement el in InternalChildren)
-					el.Measure(childAvailable);
+					el.Measure(availableSize);
 
 				return new Size(availableSize.Width == double.PositiveInfinity ? 0 : availableSize.Width, availableSize.Height == double.PositiveInfinity ? 0 : availableSize.Height);
 			}
@@ -428,14 +426,13 @@ namespace Arpeggiator.GUI
 				foreach (UIElement el in InternalChildren)
 				{
 					// The NoteProperty index picks the position, not the child's place in the
-					// list. Note that x holds the vertical offset and y the horizontal one, which
-					// is why the Point is built as (y, x).
+					// list.
 					int note = (int)el.GetValue(NoteProperty);
 					int onote = note % 12;
 
 					double yb = finalSize.Height * 2.0 / 3.0;
 					double ynb = finalSize.Height - yb;
-					double x = 0;
+					double y = 0;
 					double xo = dim.NoteWidth;
 					// For C and F, xo is widened so the marker sits to the right of the key
 					// column, under the white key's wider bottom. Integer division: NoteWidth 8
@@ -448,16 +445,16 @@ namespace Arpeggiator.GUI
 						case 0: case 2: case 4: case 5: case 7: case 9: case 11:
 							// White-key markers are centred in the bottom third. Black-key markers
 							// are centred at half the height, inside the black key.
-							x = finalSize.Height - ynb / 2.0 - el.DesiredSize.Height / 2.0;
+							y = finalSize.Height - ynb / 2.0 - el.DesiredSize.Height / 2.0;
 							break;
 						default:
-							x = yb - ynb / 2.0 - el.DesiredSize.Height / 2.0;
+							y = yb - ynb / 2.0 - el.DesiredSize.Height / 2.0;
 							break;
 					}
 
-					double y = note * dim.NoteWidth + xo / 2.0 - el.DesiredSize.Width / 2.0;
+					double x = note * dim.NoteWidth + xo / 2.0 - el.DesiredSize.Width / 2.0;
 
-					el.Arrange(new Rect(new Point(y, x), el.DesiredSize));
+					el.Arrange(new Rect(new Point(x, y), el.DesiredSize));
 				}
 
 				return finalSize;
