@@ -50,9 +50,7 @@ namespace Limiter.GUI
             var db = Math.Min(max, Math.Max(min, Decibel.FromAmplitude(Attenuation)));
             // Maps -30 dB to width 0 and 0 dB to the full meter width; at -6 dB and 300 pixels
             // wide, the mask is 240.
-            var mw = (db - min) / (max - min) * meter.ActualWidth;
-            
-            mask.Width = mw;
+            mask.Width = (db - min) / (max - min) * meter.ActualWidth;
         }
 
         double Attenuation
