@@ -58,7 +58,7 @@ namespace msclr.interop
     unsafe void virtual_delete()
     {
       // Both dispose paths free the same pointer, so calling Dispose twice would delete it twice.
-      NativeMethods.DeleteArray((void*)_ptr);
+      NativeMethods.DeleteArray(_ptr);
     }
 
     void finalizer_body()
@@ -95,8 +95,7 @@ namespace msclr.interop
     {
       // The string is copied to unmanaged global memory with a terminating null; the caller's
       // pointer stays valid only until this object is disposed.
-      IntPtr ip = Marshal.StringToHGlobalUni(_from_object);
-      _ip = ip;
+      _ip = Marshal.StringToHGlobalUni(_from_object);
       *_to_object = (char*)_ip.ToPointer();
     }
 
