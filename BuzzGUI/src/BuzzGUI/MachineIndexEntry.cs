@@ -9,6 +9,8 @@ using System.Windows.Controls;
 using BuzzGUI.Interfaces;
 using System.Collections.ObjectModel;
 
+using msclr;
+
 namespace BuzzGUI
 {
     internal class MachineIndexEntry : IMachineIndexEntry, IDisposable
@@ -19,10 +21,9 @@ namespace BuzzGUI
 
         unsafe void FreeInfo()
         {
-            MachineIndexEntryInfo* thisptr = info;
             // Entries without native data skip the free.
-            if (thisptr != null)
-                Module1.sk(thisptr, 1U);
+            if (info != null)
+                NativeMethods.DestroyMachineIndexEntryInfo(info, 1U);
         }
 
         public virtual ReadOnlyCollection<IMachineIndexEntry> SubEntries
@@ -31,8 +32,7 @@ namespace BuzzGUI
             {
                 // Wraps the live list, so later changes to subEntries show through, and a null
                 // list throws.
-                ReadOnlyCollection<IMachineIndexEntry> result = new ReadOnlyCollection<IMachineIndexEntry>(subEntries);
-                return result;
+                return new ReadOnlyCollection<IMachineIndexEntry>(subEntries);
             }
         }
 
