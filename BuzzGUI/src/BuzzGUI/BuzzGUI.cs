@@ -187,7 +187,7 @@ namespace BuzzGUI
                             case WaveFormat.PCM16:
                                 // 0.000030517578125 is 1/32768, so -32768 maps to -1.0 and 32767
                                 // to about 0.99997.
-                                value = (float)((float)((short*)p)[channel + ((i + offset) * channelcount)] * 0.000030517578125f);
+                                value = p[channel + ((i + offset) * channelcount)] * 0.000030517578125f;
                                 break;
                             case WaveFormat.Float:
                                 value = ((float*)p)[channel + ((i + offset) * channelcount)];
@@ -195,14 +195,14 @@ namespace BuzzGUI
                             case WaveFormat.PCM32:
                                 // 4.6566128730773926e-10 is 1/2^31, mapping the full int range
                                 // onto [-1.0, 1.0).
-                                value = (float)((int*)p)[channel + ((i + offset) * channelcount)] * 4.6566128730773926e-10f;
+                                value = ((int*)p)[channel + ((i + offset) * channelcount)] * 4.6566128730773926e-10f;
                                 break;
                             case WaveFormat.PCMU24:
                                 // PCMU24 samples are packed 3 bytes apart, so this reads 4 bytes
                                 // and the left-then-right shift by 8 drops the top byte and
                                 // sign-extends bit 23. The scale 1/2^23 maps 0x7FFFFF to just
                                 // under 1.0 and 0x800000 to -1.0.
-                                value = (float)(*(int*)((byte*)p + (channel + ((i + offset) * channelcount)) * 3) << 8 >> 8) * (1.0f / (1 << 23));
+                                value = (*(int*)((byte*)p + (channel + ((i + offset) * channelcount)) * 3) << 8 >> 8) * (1.0f / (1 << 23));
                                 break;
                         }
                     }
@@ -242,7 +242,7 @@ namespace BuzzGUI
                                     // so 1.0 saturates to 32767 rather than wrapping; the cast to
                                     // int truncates toward zero.
                                     double v = value * 32768;
-                                    ((short*)p)[channel + ((i + offset) * channelcount)] = (short)((v > 32767.0) ? (float)32767.0 : ((v < -32768.0) ? (float)-32768.0 : (float)(int)v));
+                                    p[channel + ((i + offset) * channelcount)] = (short)((v > short.MaxValue) ? short.MaxValue : ((v < short.MinValue) ? short.MinValue : (int)v));
                                 }
                                 break;
                             case WaveFormat.Float:
@@ -253,7 +253,7 @@ namespace BuzzGUI
                                     // 32768 * 65536 is 2^31; the clamp keeps 1.0 at int.MaxValue
                                     // instead of overflowing.
                                     double v = value * 32768.0 * 65536.0;
-                                    ((int*)p)[channel + ((i + offset) * channelcount)] = (int)((v > 2147483647.0) ? 2147483647.0 : ((v < -2147483648.0) ? -2147483648.0 : v));
+                                    ((int*)p)[channel + ((i + offset) * channelcount)] = (int)((v > int.MaxValue) ? int.MaxValue : ((v < int.MinValue) ? int.MinValue : v));
                                 }
                                 break;
                             case WaveFormat.PCMU24:
@@ -261,7 +261,7 @@ namespace BuzzGUI
                                     // 32768 * 256 is 2^23, the 24-bit full scale; values clamp to
                                     // [-8388608, 8388607].
                                     double v = value * 32768.0 * 256.0;
-                                    int d = (int)((v > 8388607.0) ? (float)8388607.0 : ((v < -8388608.0) ? (float)-8388608.0 : (float)(int)v));
+                                    int d = (int)((v > 8388607.0) ? 8388607.0 : ((v < -8388608.0) ? -8388608.0 : (int)v));
                                     // The int pointer spans the 3 bytes of this sample plus one
                                     // byte beyond it, so the read-modify-write below must keep
                                     // that extra byte intact.
